@@ -32,7 +32,7 @@ namespace CitadelQueryProxy
                 int.Parse(mr.Groups[4].Value),
                 int.Parse(mr.Groups[5].Value),
                 int.Parse(mr.Groups[6].Value),
-                new TimeSpan(int.Parse(mr.Groups[7].Value + mr.Groups[8].Value), int.Parse(mr.Groups[9].Value), 0)
+                new TimeSpan(int.Parse(mr.Groups[7].Value + mr.Groups[8].Value), int.Parse(mr.Groups[7].Value + mr.Groups[9].Value), 0)
             );  
         }
         /// <summary>
