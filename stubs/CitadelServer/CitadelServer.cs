@@ -96,6 +96,7 @@ namespace CitadelServer
                 .Split('/', StringSplitOptions.RemoveEmptyEntries).Select(HttpUtility.UrlDecode).ToArray();
             var query = HttpUtility.ParseQueryString(url.Query);
             DateTimeOffset? start = Time(query, "start"), end = Time(query, "end");
+            bool Within(DateTimeOffset t) => !(t < start) && !(t > end);
             int maxItems = 1000;
             if (query["maxItems"] != null && !int.TryParse(query["maxItems"], out maxItems) || maxItems < 0)
                 throw new HttpError(400, "malformed maxItems " + query["maxItems"]);
@@ -114,11 +115,11 @@ namespace CitadelServer
                 if (s.Length == 4) Trace(s[1], s[2], s[3]);
                 return (from d in databases from v in d.Value where s.Length < 4 || v.Key == s[3]
                         from a in v.Value.alarms let t = Parse((string)a["setTime"])
-                        where !(t < start) && !(t > end) orderby t select a).Take(maxItems);
+                        where Within(t) orderby t select a).Take(maxItems);
             }
             var points = (s.Length == 4 && (resource == "info" || resource == "trace")) ? Trace(s[1], s[2], s[3])
                 : s.Length == 3 ? Trace(s[0], s[1], s[2]) : throw new HttpError(404, "unknown path " + url.AbsolutePath);
-            var inRange = points.Where(p => !(p.Time < start) && !(p.Time > end)).ToList();
+            var inRange = points.Where(p => Within(p.Time)).ToList();
 
             if (resource == "info" && s.Length == 4)
                 return new { firstTimestamp = inRange.FirstOrDefault()?.Stamp, lastTimestamp = inRange.LastOrDefault()?.Stamp };
