@@ -122,8 +122,7 @@ namespace CitadelQueryProxy
         /// </summary>
         public string[] GetDataBaseList(string machine, Parameters parameter)
         {
-            // Only this query encodes its path segment; the trace, info and alarm queries insert
-            // names as given.
+            // The other queries encode their names with Uri.EscapeDataString, which keeps a space as %20.
             m_url = this.BaseUrl + "databaselist/" + HttpUtility.UrlEncode(machine);
             m_url += prepareParams(parameter);
             m_rawdata = RequestData(m_url);
@@ -151,9 +150,7 @@ namespace CitadelQueryProxy
         /// <returns>A TraceInfo structure that contains informations about the specified trace</returns>
         public TraceInfo GetTraceInfo(string computer, string process, string variable, Parameters parameter)
         {
-            // Computer, process and variable are not URL-encoded, so names with spaces, "/" or "?"
-            // change the path the server sees.
-            m_url = this.BaseUrl + "info/" + computer + "/" + process + "/" + variable;
+            m_url = this.BaseUrl + "info/" + Uri.EscapeDataString(computer) + "/" + Uri.EscapeDataString(process) + "/" + Uri.EscapeDataString(variable);
             m_url += prepareParams(parameter);
             m_rawdata = RequestData(m_url);
             return JavaScriptConvert.DeserializeObject<TraceInfo>(m_rawdata);
@@ -169,7 +166,7 @@ namespace CitadelQueryProxy
         /// <returns>A Trace structure that contains the trace</returns>
         public Trace GetTrace(string computer, string process, string variable, Parameters parameter)
         {
-            m_url = this.BaseUrl + "trace/" + computer + "/" + process + "/" + variable;
+            m_url = this.BaseUrl + "trace/" + Uri.EscapeDataString(computer) + "/" + Uri.EscapeDataString(process) + "/" + Uri.EscapeDataString(variable);
             m_url += prepareParams(parameter);
             m_rawdata = RequestData(m_url);
             return JavaScriptConvert.DeserializeObject<Trace>(m_rawdata);
@@ -185,13 +182,12 @@ namespace CitadelQueryProxy
         /// <returns>A RawTrace structure that contains the raw trace</returns>
         public RawTrace GetRawTrace(string computer, string process, string variable, Parameters parameter)
         {
-            // Mutates the caller's Parameters, so Decimate stays false on that object for later
-            // queries.
-            parameter.Decimate = false;
+            // Decimate is turned off on a copy, so the caller's Parameters stay as they were.
+            Parameters rawParameter = new Parameters { param = new Dictionary<string, string>(parameter.param), Decimate = false };
             // Unlike the other queries there is no resource segment here: the path starts directly
             // with the computer name.
-            m_url = this.BaseUrl + computer + "/" + process + "/" + variable;
-            m_url += prepareParams(parameter);
+            m_url = this.BaseUrl + Uri.EscapeDataString(computer) + "/" + Uri.EscapeDataString(process) + "/" + Uri.EscapeDataString(variable);
+            m_url += prepareParams(rawParameter);
             m_rawdata = RequestData(m_url);
             return JavaScriptConvert.DeserializeObject<RawTrace>(m_rawdata);
         }
@@ -208,15 +204,14 @@ namespace CitadelQueryProxy
         {
             
             // Process is appended only when non-empty, and variable only when process is present,
-            // so a variable without a process is ignored; a null process is not equal to "" and is
-            // appended as an empty segment.
-            m_url = this.BaseUrl + "alarms/" + computer;
-            if (process != "")
+            // so a variable without a process is ignored; null counts as empty.
+            m_url = this.BaseUrl + "alarms/" + Uri.EscapeDataString(computer);
+            if (!string.IsNullOrEmpty(process))
             {
-                m_url = m_url + "/" + process;
-                if (variable != "")
+                m_url = m_url + "/" + Uri.EscapeDataString(process);
+                if (!string.IsNullOrEmpty(variable))
                 {
-                    m_url = m_url + "/" + variable;
+                    m_url = m_url + "/" + Uri.EscapeDataString(variable);
                 }
             }
        

@@ -73,11 +73,11 @@ namespace CitadelQueryProxy.Tests
         }
 
         [Fact]
-        public void RawTraceTurnsDecimateOffOnTheCallersParameters()
+        public void RawTraceTurnsDecimateOffOnACopy()
         {
             var p = new Parameters { MaxItems = 3, Decimate = true };
             RawTrace raw = proxy.GetRawTrace("localhost", Plant, Tank1, p);
-            Assert.False(p.Decimate);
+            Assert.True(p.Decimate);
             Assert.Equal(new[] { 1.5, 2.0, 2.5 }, raw.rawtrace.Select(i => i.value));
             Assert.Equal("2020-03-05T14:05:00+01:00", raw.rawtrace[1].timestamp);
         }
@@ -98,7 +98,7 @@ namespace CitadelQueryProxy.Tests
             var e = Assert.Throws<Exception>(() => proxy.GetTraceInfo("localhost", Plant, "Tank9", new Parameters()));
             Assert.Equal("unknown variable Tank9", e.Message);
             Assert.IsType<WebException>(e.InnerException);
-            Assert.Equal(proxy.BaseUrl + "info/localhost/Plant Data/Tank9", proxy.LastRequestUrl);
+            Assert.Equal(proxy.BaseUrl + "info/localhost/Plant%20Data/Tank9", proxy.LastRequestUrl);
         }
     }
 }
