@@ -92,7 +92,7 @@ namespace CitadelServer
 
         object Answer(Uri url)
         {
-            string[] s = url.AbsolutePath.Substring("/nicitadel/".Length)
+            string[] segments = url.AbsolutePath.Substring("/nicitadel/".Length)
                 .Split('/', StringSplitOptions.RemoveEmptyEntries).Select(HttpUtility.UrlDecode).ToArray();
             var query = HttpUtility.ParseQueryString(url.Query);
             DateTimeOffset? start = Time(query, "start"), end = Time(query, "end");
@@ -100,30 +100,30 @@ namespace CitadelServer
             int maxItems = 1000;
             if (query["maxItems"] != null && !int.TryParse(query["maxItems"], out maxItems) || maxItems < 0)
                 throw new HttpError(400, "malformed maxItems " + query["maxItems"]);
-            string resource = s.Length > 0 ? s[0] : "";
+            string resource = segments.Length > 0 ? segments[0] : "";
 
-            if (resource == "computerlist" && s.Length == 1)
+            if (resource == "computerlist" && segments.Length == 1)
                 return data.Keys;
-            if (resource == "databaselist" && s.Length == 2)
-                return Computer(s[1]).Keys;
-            if (resource == "tracelist" && s.Length == 1)
+            if (resource == "databaselist" && segments.Length == 2)
+                return Computer(segments[1]).Keys;
+            if (resource == "tracelist" && segments.Length == 1)
                 return from c in data from d in c.Value from v in d.Value select @"\\" + c.Key + @"\" + d.Key + @"\" + v.Key;
-            if (resource == "alarms" && s.Length >= 2 && s.Length <= 4)
+            if (resource == "alarms" && segments.Length >= 2 && segments.Length <= 4)
             {
-                var databases = Computer(s[1]).Where(d => s.Length < 3 || d.Key == s[2]);
-                if (s.Length == 3) Database(s[1], s[2]);
-                if (s.Length == 4) Trace(s[1], s[2], s[3]);
-                return (from d in databases from v in d.Value where s.Length < 4 || v.Key == s[3]
+                var databases = Computer(segments[1]).Where(d => segments.Length < 3 || d.Key == segments[2]);
+                if (segments.Length == 3) Database(segments[1], segments[2]);
+                if (segments.Length == 4) Trace(segments[1], segments[2], segments[3]);
+                return (from d in databases from v in d.Value where segments.Length < 4 || v.Key == segments[3]
                         from a in v.Value.alarms let t = Parse((string)a["setTime"])
                         where Within(t) orderby t select a).Take(maxItems);
             }
-            var points = (s.Length == 4 && (resource == "info" || resource == "trace")) ? Trace(s[1], s[2], s[3])
-                : s.Length == 3 ? Trace(s[0], s[1], s[2]) : throw new HttpError(404, "unknown path " + url.AbsolutePath);
+            var points = (segments.Length == 4 && (resource == "info" || resource == "trace")) ? Trace(segments[1], segments[2], segments[3])
+                : segments.Length == 3 ? Trace(segments[0], segments[1], segments[2]) : throw new HttpError(404, "unknown path " + url.AbsolutePath);
             var inRange = points.Where(p => Within(p.Time)).ToList();
 
-            if (resource == "info" && s.Length == 4)
+            if (resource == "info" && segments.Length == 4)
                 return new { firstTimestamp = inRange.FirstOrDefault()?.Stamp, lastTimestamp = inRange.LastOrDefault()?.Stamp };
-            if (resource == "trace" && s.Length == 4)
+            if (resource == "trace" && segments.Length == 4)
             {
                 DateTimeOffset first = start ?? points.First().Time, last = end ?? points.Last().Time;
                 int interval = maxItems > 1 ? (int)((last - first).TotalMilliseconds / (maxItems - 1)) : 0;
